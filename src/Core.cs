@@ -3,12 +3,10 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using TomShane.Neoforce.Controls;
-using System.Windows.Forms;
 using EventArgs = System.EventArgs;
 using Keyboard = Microsoft.Xna.Framework.Input.Keyboard;
 using Keys = Microsoft.Xna.Framework.Input.Keys;
@@ -49,7 +47,8 @@ namespace BlackAndWhiteBalance
         int currentControl;
         bool isCurrentControlGrabbed;
 
-        ResolveTexture2D originalScreenResolveTexture;
+        Texture2D originalScreenResolveTexture;
+        uint[] backBufferData;
 
         bool blurEnabled;
         float blurAmount = 0.5f;
@@ -254,7 +253,8 @@ namespace BlackAndWhiteBalance
             SurfaceFormat format = pp.BackBufferFormat;
 
             // Set up resolvetextures for game
-            originalScreenResolveTexture = new ResolveTexture2D(GraphicsDevice, pp.BackBufferWidth, pp.BackBufferHeight, 1, format);
+            originalScreenResolveTexture = new Texture2D(GraphicsDevice, pp.BackBufferWidth, pp.BackBufferHeight, false, format);
+            backBufferData = new uint[pp.BackBufferWidth * pp.BackBufferHeight];
 
             blackAndWhiteEffect = Content.Load<Effect>("Effects\\BlackAndWhite");
             blurEffect = Content.Load<Effect>("Effects\\GaussianBlur");
@@ -267,9 +267,9 @@ namespace BlackAndWhiteBalance
 
         protected override void Update(GameTime gameTime)
         {
-            // Milliseconds is only the millisecond part of the TimeSpan and is an integer, so a
-            // frame under 1 ms gives 0 and the dots do not move.
-            float elapsedTime = (float)gameTime.ElapsedGameTime.Milliseconds * timeScale;
+            // The whole elapsed time in milliseconds, fractions included, so every frame moves the
+            // dots by the time it really took.
+            float elapsedTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds * timeScale;
 
             #region Get user control's position and transform to window space
             if (isCurrentControlGrabbed)
@@ -397,7 +397,7 @@ namespace BlackAndWhiteBalance
             ResetGraphicsDevice();
 
             // Draw play area
-            spriteBatch.Begin(SpriteBlendMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             spriteBatch.Draw(playAreaTexture, Const.PlayAreaRenderRectangle, Color.White);
             spriteBatch.End();
 
@@ -405,7 +405,7 @@ namespace BlackAndWhiteBalance
             // Copies the drawn frame into a texture so the effects can read it as their source.
             if (blurEnabled || blackAndWhiteEnabled)
             {
-                GraphicsDevice.ResolveBackBuffer(originalScreenResolveTexture);
+                ResolveBackBuffer(originalScreenResolveTexture);
             }
 
             if (blurEnabled)
@@ -415,56 +415,49 @@ namespace BlackAndWhiteBalance
                 // Pass 1: draw the scene into rt1, using a horizontal blur effect.
                 SetBlurEffectParameters(1.0f / (float)originalScreenResolveTexture.Width, 0);
 
-                spriteBatch.Begin(SpriteBlendMode.None);
-
-                blurEffect.Begin();
-                blurEffect.CurrentTechnique.Passes[0].Begin();
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, blurEffect);
 
                 spriteBatch.Draw(originalScreenResolveTexture, Vector2.Zero, Color.White);
-
-                blurEffect.CurrentTechnique.Passes[0].End();
-                blurEffect.End();
 
                 spriteBatch.End();
 
                 // Resolve rt1.
-                GraphicsDevice.ResolveBackBuffer(originalScreenResolveTexture);
+                ResolveBackBuffer(originalScreenResolveTexture);
 
                 // Pass 2: draw from rt1 into rt2, using a vertical blur effect.
                 SetBlurEffectParameters(0, 1.0f / (float)originalScreenResolveTexture.Height);
 
-                spriteBatch.Begin(SpriteBlendMode.None);
-
-                blurEffect.Begin();
-                blurEffect.CurrentTechnique.Passes[0].Begin();
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, blurEffect);
 
                 spriteBatch.Draw(originalScreenResolveTexture, Vector2.Zero, Color.White);
-
-                blurEffect.CurrentTechnique.Passes[0].End();
-                blurEffect.End();
 
                 spriteBatch.End();
 
                 // Resolve rt2.
-                GraphicsDevice.ResolveBackBuffer(originalScreenResolveTexture);
+                ResolveBackBuffer(originalScreenResolveTexture);
             }
 
             if (blackAndWhiteEnabled)
             {
-                spriteBatch.Begin(SpriteBlendMode.None);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, blackAndWhiteEffect);
                 blackAndWhiteEffect.CurrentTechnique = blackAndWhiteEffect.Techniques["BlackAndWhite"];
                 blackAndWhiteEffect.Parameters["Threshold"].SetValue(blackAndWhiteThreshold);
-                blackAndWhiteEffect.Begin();
-                blackAndWhiteEffect.CurrentTechnique.Passes[0].Begin();
                 spriteBatch.Draw(originalScreenResolveTexture, Vector2.Zero, Color.White);
-                blackAndWhiteEffect.CurrentTechnique.Passes[0].End();
-                blackAndWhiteEffect.End();
 
                 spriteBatch.End();
             }
             #endregion
 
             base.Draw(gameTime);
+        }
+
+        /// <summary>
+        /// Copies what has been drawn so far into the texture, as ResolveBackBuffer did in XNA 3.1.
+        /// </summary>
+        void ResolveBackBuffer(Texture2D texture)
+        {
+            GraphicsDevice.GetBackBufferData(backBufferData);
+            texture.SetData(backBufferData);
         }
 
         void SetBlurEffectParameters(float dx, float dy)
@@ -543,13 +536,10 @@ namespace BlackAndWhiteBalance
 
         public void ResetGraphicsDevice()
         {
-            GraphicsDevice.RenderState.DepthBufferEnable = false;
-            GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            GraphicsDevice.DepthStencilState = DepthStencilState.None;
             // Standard alpha blending for sprites drawn after this; the play-area draw itself
-            // turns blending off with SpriteBlendMode.None.
-            GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            // turns blending off with BlendState.Opaque.
+            GraphicsDevice.BlendState = BlendState.NonPremultiplied;
         }
 
         public void AddControl() {

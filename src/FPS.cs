@@ -80,8 +80,7 @@ namespace BlackAndWhiteBalance
         {
             if (isActive)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                        SpriteSortMode.Deferred, SaveStateMode.SaveState);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 spriteBatch.DrawString(debugFont, "" + frameRate,
                                           new Vector2(10, 10), Color.Black);
                 spriteBatch.End();

@@ -1,4 +1,5 @@
 using TomShane.Neoforce.Controls;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace BlackAndWhiteBalance.CustomControls
