@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using BlackAndWhiteBalance;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -47,9 +50,8 @@ namespace BlackAndWhiteBalance.Tests
             });
             thread.Start();
             started.Wait();
-            // The player holds the mouse at the centre of the play area as the window opens; the
-            // first move is only so that a motion reaches the window however the pointer lay.
-            MoveMouse(0, 0);
+            // The player holds the mouse at the centre of the play area once the window is open.
+            Frames(1);
             MoveMouse(640, 384);
             Run(() =>
             {
@@ -149,27 +151,44 @@ namespace BlackAndWhiteBalance.Tests
             return Get(() => widget.ToGlobal(new Point((int)(widget.Bounds.Width * across), widget.Bounds.Height / 2)));
         }
 
-        public void Press(params string[] keys)
+        /// <summary>
+        /// Waits until the game sees what the player did, then two frames more, so that every
+        /// reader of the input in a frame has had it.
+        /// </summary>
+        void WaitFor(Func<bool> seen, string what)
         {
-            foreach (string key in keys) Xdotool("keydown " + key);
-            Frames(3);
-            foreach (string key in keys) Xdotool("keyup " + key);
-            Frames(3);
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!Get(seen)) Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "the game never saw " + what);
+            Frames(2);
+        }
+
+        static readonly Dictionary<Keys, string> KeyNames = new Dictionary<Keys, string>
+        {
+            [Keys.Delete] = "Delete", [Keys.Back] = "BackSpace", [Keys.OemTilde] = "grave", [Keys.D0] = "0",
+        };
+
+        public void Press(params Keys[] keys)
+        {
+            string names = string.Join(" ", keys.Select(key => KeyNames.TryGetValue(key, out string name) ? name : key.ToString().ToLowerInvariant()));
+            Xdotool("keydown " + names);
+            WaitFor(() => keys.All(Keyboard.GetState().IsKeyDown), "the keys go down");
+            Xdotool("keyup " + names);
+            WaitFor(() => keys.All(Keyboard.GetState().IsKeyUp), "the keys come up");
         }
 
         public void MoveMouse(int x, int y)
         {
             Xdotool($"mousemove {x} {y}");
-            Frames(3);
+            WaitFor(() => Mouse.GetState().Position == new Point(x, y), "the mouse move");
         }
 
         public void Click(Point point)
         {
             MoveMouse(point.X, point.Y);
             Xdotool("mousedown 1");
-            Frames(3);
+            WaitFor(() => Mouse.GetState().LeftButton == ButtonState.Pressed, "the button go down");
             Xdotool("mouseup 1");
-            Frames(3);
+            WaitFor(() => Mouse.GetState().LeftButton == ButtonState.Released, "the button come up");
         }
 
         public void ClickHud(string field, float across = 0.5f) => Click(ScreenPoint(Hud<object>(field), across));

@@ -3,6 +3,7 @@ using System.Linq;
 using BlackAndWhiteBalance.CustomControls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using TomShane.Neoforce.Controls;
 using Xunit;
 
@@ -97,7 +98,7 @@ namespace BlackAndWhiteBalance.Tests
         public void AddControlPutsANewControlAtTheCentreSelectedAndGrabbed()
         {
             game.ClickHud("btnAddControl");
-            game.Press("a");
+            game.Press(Keys.A);
             Assert.Equal(3u, game.Get(() => core.NumControls));
             Assert.Equal(2, core.CurrentControl);
             Assert.True(core.IsCurrentControlGrabbed);
@@ -112,14 +113,14 @@ namespace BlackAndWhiteBalance.Tests
             game.Run(() => { core.AddControl(); core.AddControl(); core.SelectControl(1); });
             Control third = core.Controls[2];
 
-            game.Press("Delete");
+            game.Press(Keys.Delete);
             Assert.Equal(2u, game.Get(() => core.NumControls));
             Assert.Same(third, core.Controls[1]);
             Assert.All(Enumerable.Range(0, core.Controls.Length), i => Assert.Equal(i, core.Controls[i].Id));
             Assert.Equal(0, core.CurrentControl);
             Assert.True(core.Controls[0].IsSelected);
 
-            game.Press("BackSpace");
+            game.Press(Keys.Back);
             Assert.Equal(1u, game.Get(() => core.NumControls));
             Assert.False(core.Controls[Const.MaxControls - 1].Visible);
         }
@@ -128,7 +129,7 @@ namespace BlackAndWhiteBalance.Tests
         public void GrabNextSelectsAndGrabsTheNextControlWrappingToTheFirst()
         {
             game.Run(() => core.AddControl());
-            game.Press("n");
+            game.Press(Keys.N);
             Assert.Equal(0, game.Get(() => core.CurrentControl));
             Assert.True(core.IsCurrentControlGrabbed);
             game.ClickHud("btnNextControl");
@@ -153,7 +154,7 @@ namespace BlackAndWhiteBalance.Tests
                 Assert.Equal("Type: " + type, game.Hud<LANDENEXLabel>("lblControlType").Text);
                 Assert.Same(icon, game.IconImage(0));
             }
-            game.Press("t");
+            game.Press(Keys.T);
             Assert.Equal(Control.ControlType.Repulsive, game.Get(() => core.Controls[0].Type));
         }
 
@@ -169,14 +170,14 @@ namespace BlackAndWhiteBalance.Tests
 
             game.Run(() => core.AddControl());
             Assert.Equal(100, game.Get(() => bar.Value));
-            game.Press("n");
+            game.Press(Keys.N);
             Assert.Equal(value, game.Get(() => bar.Value));
         }
 
         [Fact]
         public void DisableStopsTheControlMovingDotsAndEnableBringsItBack()
         {
-            game.Press("d");
+            game.Press(Keys.D);
             Assert.False(game.Get(() => core.Controls[0].Enabled));
             Assert.Same(Control.AttractiveIconDisabledSelected, game.IconImage(0));
             Assert.Equal("Enable [D]", game.Hud<TextChangeButton>("btnDisableControl").Text);
@@ -202,7 +203,7 @@ namespace BlackAndWhiteBalance.Tests
             Assert.Same(Control.InvisbleIcon, game.IconImage(1));
             Assert.Equal("Show Controls [H]", game.Hud<TextChangeButton>("btnHideControls").Text);
 
-            game.Press("h");
+            game.Press(Keys.H);
             Assert.Same(Control.AttractiveIconEnabled, game.IconImage(0));
             Assert.Same(Control.AttractiveIconEnabledSelected, game.IconImage(1));
             Assert.Equal("Hide Controls [H]", game.Hud<TextChangeButton>("btnHideControls").Text);
@@ -212,7 +213,7 @@ namespace BlackAndWhiteBalance.Tests
         public void PauseStopsTheDotsAndResumeStartsThem()
         {
             game.MoveMouse(640, 384);
-            game.Press("p");
+            game.Press(Keys.P);
             Assert.True(game.Get(() => core.IsPaused));
             Assert.Equal("Resume [P]", game.Hud<TextChangeButton>("btnPause").Text);
             Dot[] before = game.CopyOfDots();
@@ -237,7 +238,7 @@ namespace BlackAndWhiteBalance.Tests
             try
             {
                 Dot[] before = game.CopyOfDots();
-                game.Press("r");
+                game.Press(Keys.R);
                 Dot[] after = game.CopyOfDots();
                 Assert.True(Moved(before, after) > 70000);
                 Assert.All(after, d => Assert.True(d.position.X == (int)d.position.X && d.position.Y == (int)d.position.Y
@@ -308,7 +309,7 @@ namespace BlackAndWhiteBalance.Tests
         public void BlurRunsBothPassesWithGaussianWeightsFromTheSlider()
         {
             Effect blur = game.Get(() => core.Content.Load<Effect>("Effects\\GaussianBlur"));
-            game.Press("b");
+            game.Press(Keys.B);
             try
             {
                 Assert.True(game.Get(() => core.BlurEnabled));
@@ -329,7 +330,7 @@ namespace BlackAndWhiteBalance.Tests
             finally
             {
                 game.Run(() => game.Hud<TrackBar>("BlurBar").Value = 100);
-                game.Press("b");
+                game.Press(Keys.B);
             }
             Assert.False(game.Get(() => core.BlurEnabled));
         }
@@ -353,7 +354,7 @@ namespace BlackAndWhiteBalance.Tests
             finally
             {
                 game.Run(() => game.Hud<TrackBar>("BlackWhiteBar").Value = 50);
-                game.Press("w");
+                game.Press(Keys.W);
             }
             Assert.False(game.Get(() => core.BlackAndWhiteEnabled));
         }
@@ -363,9 +364,9 @@ namespace BlackAndWhiteBalance.Tests
         {
             var corner = new Rectangle(10, 10, 50, 20);
             Assert.Equal(0, game.Get(() => GameFixture.CountDark(game.Screen(), corner)));
-            game.Press("grave", "0");
+            game.Press(Keys.OemTilde, Keys.D0);
             Assert.True(game.Get(() => GameFixture.CountDark(game.Screen(), corner)) > 10);
-            game.Press("grave", "0");
+            game.Press(Keys.OemTilde, Keys.D0);
             Assert.Equal(0, game.Get(() => GameFixture.CountDark(game.Screen(), corner)));
         }
     }
