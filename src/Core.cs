@@ -558,6 +558,9 @@ namespace BlackAndWhiteBalance
         public void RemoveControl(int id)
         {
             Control removedControl = controls[id];
+            // Clears the flag while the selected control is still at currentControl, before the
+            // shift below moves it.
+            controls[currentControl].IsSelected = false;
 
             // Moves every later slot down by one and renumbers it, so the live controls stay
             // packed in 0..numControls-1 in their old order.
@@ -572,8 +575,10 @@ namespace BlackAndWhiteBalance
 
             NumControls--;
             // Moves selection to index 0 after any removal; when the last control has just been
-            // removed, slot 0 is an unused control.
+            // removed, slot 0 is an unused control. The panel is refreshed even when index 0 was
+            // already current, since another control now stands there.
             SelectControl(0);
+            hud.SetupCurrentControl(currentControl);
         }
 
         internal void ClickControl(int id)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using BlackAndWhiteBalance.CustomControls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -110,7 +111,7 @@ namespace BlackAndWhiteBalance.Tests
         [Fact]
         public void RemoveTakesTheSelectedControlAwayMovesLaterOnesDownAndSelectsTheFirst()
         {
-            game.Run(() => { core.AddControl(); core.AddControl(); core.SelectControl(1); });
+            game.Run(() => { core.Controls[0].Type = Control.ControlType.Repulsive; core.AddControl(); core.AddControl(); core.SelectControl(1); });
             Control third = core.Controls[2];
 
             game.Press(Keys.Delete);
@@ -122,6 +123,7 @@ namespace BlackAndWhiteBalance.Tests
 
             game.Press(Keys.Back);
             Assert.Equal(1u, game.Get(() => core.NumControls));
+            Assert.Equal("Type: Attractive", game.Hud<LANDENEXLabel>("lblControlType").Text);
             Assert.False(core.Controls[Const.MaxControls - 1].Visible);
         }
 
@@ -227,6 +229,15 @@ namespace BlackAndWhiteBalance.Tests
             before = game.CopyOfDots();
             game.Frames(3);
             Assert.True(Moved(before, game.CopyOfDots()) > 1000);
+
+            // A frame shorter than a millisecond still moves them.
+            Assert.True(game.Get(() =>
+            {
+                before = (Dot[])game.Dots().Clone();
+                typeof(Core).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(core, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(0.5)) });
+                return Moved(before, game.Dots());
+            }) > 1000);
         }
 
         [Fact]
