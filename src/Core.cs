@@ -557,6 +557,12 @@ namespace BlackAndWhiteBalance
         }
         public void RemoveControl(int id)
         {
+            // With no controls left there is nothing to remove, and NumControls-- would wrap the
+            // uint round to the cap of MaxControls.
+            if (numControls == 0)
+            {
+                return;
+            }
             Control removedControl = controls[id];
             // Clears the flag while the selected control is still at currentControl, before the
             // shift below moves it.

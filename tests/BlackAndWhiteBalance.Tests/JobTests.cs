@@ -125,6 +125,12 @@ namespace BlackAndWhiteBalance.Tests
             Assert.Equal(1u, game.Get(() => core.NumControls));
             Assert.Equal("Type: Attractive", game.Hud<LANDENEXLabel>("lblControlType").Text);
             Assert.False(core.Controls[Const.MaxControls - 1].Visible);
+
+            game.Press(Keys.Delete);
+            game.Press(Keys.Delete);
+            Assert.Equal(0u, game.Get(() => core.NumControls));
+            game.Press(Keys.A);
+            Assert.Equal(1u, game.Get(() => core.NumControls));
         }
 
         [Fact]
