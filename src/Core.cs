@@ -225,8 +225,8 @@ namespace BlackAndWhiteBalance
             {
                 // Next's upper bound is exclusive, so positions are whole numbers from 0 to 383,
                 // always valid indexes into colourData.
-                dots[i].position = new Vector2((float)(RandomHelper.rand.Next(0, Const.PlayAreaDotWidth)), 
-                    (float)(RandomHelper.rand.Next(0, Const.PlayAreaDotHeight)));
+                dots[i].position = new Vector2(RandomHelper.rand.Next(0, Const.PlayAreaDotWidth), 
+                    RandomHelper.rand.Next(0, Const.PlayAreaDotHeight));
             }
         }
 
@@ -413,7 +413,7 @@ namespace BlackAndWhiteBalance
                 blurEffect.CurrentTechnique = blurEffect.Techniques["GaussianBlur"];
 
                 // Pass 1: draw the scene into rt1, using a horizontal blur effect.
-                SetBlurEffectParameters(1.0f / (float)originalScreenResolveTexture.Width, 0);
+                SetBlurEffectParameters(1.0f / originalScreenResolveTexture.Width, 0);
 
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, blurEffect);
 
@@ -425,7 +425,7 @@ namespace BlackAndWhiteBalance
                 ResolveBackBuffer(originalScreenResolveTexture);
 
                 // Pass 2: draw from rt1 into rt2, using a vertical blur effect.
-                SetBlurEffectParameters(0, 1.0f / (float)originalScreenResolveTexture.Height);
+                SetBlurEffectParameters(0, 1.0f / originalScreenResolveTexture.Height);
 
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, null, null, null, blurEffect);
 

@@ -393,8 +393,8 @@ namespace BlackAndWhiteBalance {
         private void BlackWhiteBar_ValueChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
             // Bar positions are hundredths: a value of 37 with range 99 shows "0.37/0.99" and sets
             // the threshold to 0.37.
-            lblBlackWhiteValue.Text = ((float)((float)BlackWhiteBar.Value / (float)100)).ToString() + "/" + ((float)((float)BlackWhiteBar.Range / (float)100)).ToString();
-            core.BlackAndWhiteThreshold = ((float)BlackWhiteBar.Value / (float)100);
+            lblBlackWhiteValue.Text = ((float)BlackWhiteBar.Value / 100).ToString() + "/" + ((float)BlackWhiteBar.Range / 100).ToString();
+            core.BlackAndWhiteThreshold = (float)BlackWhiteBar.Value / 100;
         }
 
         private void cbxBlackWhite_CheckedChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
@@ -402,8 +402,8 @@ namespace BlackAndWhiteBalance {
         }
 
         private void BlurBar_ValueChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
-            lblBlurValue.Text = ((float)((float)BlurBar.Value / (float)100)).ToString() + "/" + ((float)((float)BlurBar.Range / (float)100)).ToString();
-            float value = ((float)BlurBar.Value / (float)100);
+            lblBlurValue.Text = ((float)BlurBar.Value / 100).ToString() + "/" + ((float)BlurBar.Range / 100).ToString();
+            float value = (float)BlurBar.Value / 100;
             // A bar value of 0 maps to 0.01 rather than 0, so core.BlurAmount is never zero.
             if (value == 0.0f) { value = 0.01f; }
             core.BlurAmount = value;
@@ -485,9 +485,9 @@ namespace BlackAndWhiteBalance {
         private void controlStrengthBar_ValueChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
             // The strength shown and stored is the bar value over 100: a value of 250 gives 2.5,
             // shown as "2.5/10".
-            lblControlStrengthValue.Text = ((float)((float)controlStrengthBar.Value / (float)100)).ToString() + "/" + 
-                ((float)((float)(controlStrengthBar.Range / (float)100))).ToString();
-            core.Controls[core.CurrentControl].strength = ((float)controlStrengthBar.Value / (float)100);
+            lblControlStrengthValue.Text = ((float)controlStrengthBar.Value / 100).ToString() + "/" + 
+                ((float)controlStrengthBar.Range / 100).ToString();
+            core.Controls[core.CurrentControl].strength = (float)controlStrengthBar.Value / 100;
         }
 
         private void numDotsBar_ValueChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
@@ -500,8 +500,8 @@ namespace BlackAndWhiteBalance {
         private void timeScaleBar_ValueChanged(object sender, TomShane.Neoforce.Controls.EventArgs e) {
             // The time scale is the bar value over 100: the default 100 gives 1.0, and the range
             // of 1000 allows up to 10.0.
-            lblTimeScaleValue.Text = ((float)((float)timeScaleBar.Value / (float)100)).ToString() + "/" + ((float)((float)(timeScaleBar.Range / (float)100))).ToString();
-            core.TimeScale = ((float)timeScaleBar.Value / (float)100);
+            lblTimeScaleValue.Text = ((float)timeScaleBar.Value / 100).ToString() + "/" + ((float)timeScaleBar.Range / 100).ToString();
+            core.TimeScale = (float)timeScaleBar.Value / 100;
         }
 
         internal void SetupCurrentControl(int currentControl) {
