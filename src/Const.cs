@@ -21,10 +21,9 @@ namespace BlackAndWhiteBalance
         public const int PlayAreaScreenSpaceHeight = PlayAreaDotHeight * PlayAreaToScreenScale;   // Height of the game in terms of pixels on the screen
 
         /// <summary>
-        /// Starts 256 pixels in from the left, so its right edge meets the 1024-wide window; width
-        /// and height equal PlayAreaScreenSpaceWidth and PlayAreaScreenSpaceHeight.
+        /// Starts 256 pixels in from the left, so its right edge meets the 1024-wide window.
         /// </summary>
-        public static Rectangle PlayAreaRenderRectangle = new Rectangle(256, 0, 768, 768);
+        public static Rectangle PlayAreaRenderRectangle = new Rectangle(256, 0, PlayAreaScreenSpaceWidth, PlayAreaScreenSpaceHeight);
         /// <summary>
         /// Packed ARGB as written straight into the play area texture.
         /// </summary>

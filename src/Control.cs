@@ -266,8 +266,8 @@ namespace BlackAndWhiteBalance
         {
             // The cast binds before the multiply, so fractions are cut off first and the icon
             // moves in 2 pixel steps.
-            icon.Left = (int)position.X * 2 + Const.PlayAreaRenderRectangle.Left - icon.Width / 2;
-            icon.Top = (int)position.Y * 2 + Const.PlayAreaRenderRectangle.Top - icon.Height / 2;
+            icon.Left = (int)position.X * Const.PlayAreaToScreenScale + Const.PlayAreaRenderRectangle.Left - icon.Width / 2;
+            icon.Top = (int)position.Y * Const.PlayAreaToScreenScale + Const.PlayAreaRenderRectangle.Top - icon.Height / 2;
         }
         #endregion
     }

@@ -212,9 +212,9 @@ namespace BlackAndWhiteBalance
             // first frame.
             isCurrentControlGrabbed = true;
 
-            // DrawOrder 3000 puts the counter after other components so it is drawn over them.
+            // DrawOrders.Debug puts the counter after other components so it is drawn over them.
             FPS fps = new FPS(this);
-            fps.DrawOrder = 3000;
+            fps.DrawOrder = (int)DrawOrders.Debug;
             this.Components.Add(fps);
             
             base.Initialize();

@@ -284,7 +284,7 @@ namespace BlackAndWhiteBalance {
             btnDisableControl.Parent = SelectedControlContainer;
             btnDisableControl.Top = btnRemoveControl.Top;
             btnDisableControl.Width = btnWidth;
-            btnDisableControl.Left = btnRemoveControl.Left + btnRemoveControl.Width + 5;
+            btnDisableControl.Left = btnRemoveControl.Left + btnRemoveControl.Width + smallSpace;
             btnDisableControl.Click += new TomShane.Neoforce.Controls.EventHandler(btnDisableControl_Click);
 
             // The height is taken from the Remove button, which shares its row with Disable.
